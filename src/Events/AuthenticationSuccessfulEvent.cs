@@ -1,0 +1,9 @@
+namespace Ralsatra.ApplicationFramework.Foundation.Events
+{
+    /// <summary>
+    /// Event published when an authentication succeeded.
+    /// </summary>
+    public class AuthenticationSuccessfulEvent : EventAggregatorEventBase<EmptyEventArgument>
+    {
+    }
+}
