@@ -3,12 +3,12 @@ using System.Collections.Specialized;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
-using Ralsatra.ApplicationFramework.Foundation.Resources.TechnicalMessages;
+using Ralsatra.ApplicationFramework.Foundation.Resources;
 using Ralsatra.ApplicationFramework.Foundation.Services;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Ralsatra.ApplicationFramework.Internationalization;
-using Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
+using static Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
 using Ralsatra.ApplicationFramework.Foundation.Utility.Wrappers;
 using Ralsatra.ApplicationFramework.Foundation.Model;
 

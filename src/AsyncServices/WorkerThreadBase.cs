@@ -226,6 +226,11 @@ namespace Ralsatra.ApplicationFramework.Foundation.AsyncServices
         #region logging
 
         /// <summary>
+        /// The log call that Log posts to the dispatcher.
+        /// </summary>
+        private delegate void LogEvent(RalsatraLogLevel level, RalsatraLogCategory category, RalsatraMessageBase messageWrapper);
+
+        /// <summary>
         /// Asynchronous logging
         /// </summary>
         /// <param name="level">RalsatraLogLevel</param>

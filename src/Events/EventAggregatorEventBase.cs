@@ -5,7 +5,7 @@ using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.ServiceLocation;
-using Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
+using static Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
 using Ralsatra.ApplicationFramework.Foundation.Utility.Wrappers;
 using Ralsatra.ApplicationFramework.Internationalization;
 

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 using System.Text;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
-using Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
+using static Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
 using Ralsatra.ApplicationFramework.Internationalization;
 
 namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
@@ -33,6 +33,17 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
         public RalsatraException(RalsatraMessageBase message)
             : this(message, null)
         {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the RalsatraException class with the supplied RalsatraMessage and inner exception.
+        /// </summary>
+        /// <param name="message">The wrapped message.</param>
+        /// <param name="innerException">The exception that caused this one.</param>
+        public RalsatraException(RalsatraMessageBase message, Exception innerException)
+            : base(message == null ? null : message.ToString(), innerException)
+        {
+            this.MessageWrapper = message;
         }
 
         /// <summary>
@@ -208,7 +219,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
         {
             // Defaults to every part (header, message, class name, stack trace) in the current
             // culture.
-            return this.ToString(CultureInfo.CurrentCulture, this, ExceptionOutputModes.MessageTextAndClassNameAndHeaderAndStackTrace);
+            return ToString(CultureInfo.CurrentCulture, this, ExceptionOutputModes.MessageTextAndClassNameAndHeaderAndStackTrace);
         }
 
         /// <summary>
@@ -218,7 +229,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
         /// <returns>A string representation of the current exception.</returns>
         public string ToString(CultureInfo cultureInfo)
         {
-            return this.ToString(cultureInfo, this, ExceptionOutputModes.MessageTextAndClassNameAndHeaderAndStackTrace);
+            return ToString(cultureInfo, this, ExceptionOutputModes.MessageTextAndClassNameAndHeaderAndStackTrace);
         }
 
         /// <summary>
@@ -229,7 +240,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
         /// <returns>A string representation of the current exception.</returns>
         public string ToString(CultureInfo cultureInfo, ExceptionOutputModes mode)
         {
-            return this.ToString(cultureInfo, this, mode);
+            return ToString(cultureInfo, this, mode);
         }
 
         /// <summary>

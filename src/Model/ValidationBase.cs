@@ -7,7 +7,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
-using Ralsatra.ApplicationFramework.Foundation.Threading;
 using Ralsatra.ApplicationFramework.Foundation.Localization;
 using System.Collections;
 using Ralsatra.ApplicationFramework.Foundation.Logging;

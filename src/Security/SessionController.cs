@@ -5,12 +5,11 @@ using Microsoft.Practices.ServiceLocation;
 using Ralsatra.ApplicationFramework.Foundation.Events;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Ralsatra.ApplicationFramework.Foundation.Resources;
-using Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
+using static Ralsatra.ApplicationFramework.Foundation.Resources.LogMessages;
 using Ralsatra.ApplicationFramework.Foundation.Services;
-using Ralsatra.ApplicationFramework.Foundation.UI;
 using Ralsatra.ApplicationFramework.Foundation.Utility.Wrappers;
 using Ralsatra.ApplicationFramework.Internationalization;
-using Ralsatra.GalteLin.Model;
+using Ralsatra.QiaAuth.Model;
 using Ralsatra.GalteLin.Services;
 using Stateless;
 
