@@ -735,9 +735,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Logging
                         listeners.Add(this.logFileListener[RalsatraLogDestination.Hardware]);
                         break;
 
-                    // The audit trail category is attached to the main file only here.
+                    // The audit trail category goes to the main file and to the audit trail (IVD) file.
                     case RalsatraLogCategory.AuditTrail:
                         listeners.Add(this.logFileListener[RalsatraLogDestination.Main]);
+                        listeners.Add(this.logFileListener[RalsatraLogDestination.IVD]);
                         break;
 
                     case RalsatraLogCategory.Other:

@@ -130,7 +130,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Logging
 
             // This requires at least one category on the entry. Category and severity are padded
             // to the longest enum name plus one space, keeping the message column aligned.
-            string result = StringFormatter.Format(CultureInfo.InvariantCulture, "{0:O}{1}{2:00}:{3:00}\t{4}{5}{6}{7}", localTime, plus, offset.Hours, Math.Abs(offset.Minutes), log.CategoriesStrings[0].PadRight(MaxLogCategoryStringLength + 1), log.LoggedSeverity.PadRight(MaxLogSeverityStringLength + 1), user, message);
+            string result = StringFormatter.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-ddTHH:mm:ss.fffffff}{1}{2:00}:{3:00}\t{4}{5}{6}{7}", localTime, plus, offset.Hours, Math.Abs(offset.Minutes), log.CategoriesStrings[0].PadRight(MaxLogCategoryStringLength + 1), log.LoggedSeverity.PadRight(MaxLogSeverityStringLength + 1), user, message);
             return result;
         }
 
