@@ -278,7 +278,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 
                     if (property.PropertyType.Name == "IDictionary`2")
                     {
-                        CloneList(this, newInstance, property);
+                        CloneDictionary(this, newInstance, property);
                         continue;
                     }
 
@@ -585,8 +585,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
             object newInstance,
             PropertyInfo propertyInfo)
         {
-            // A null source dictionary is reported the same way as a null list and throws.
-            if (!(propertyInfo.GetValue(instanceToClone, null) is IEnumerable tempEnumCollectionToClone))
+            // A null source dictionary is reported the same way as a null list and throws. It is
+            // enumerated as IDictionary, whose entries are DictionaryEntry for generic
+            // dictionaries too.
+            if (!(propertyInfo.GetValue(instanceToClone, null) is IDictionary tempEnumCollectionToClone))
             {
                 throw new InvalidOperationException(
                     StringFormatter.Format(
