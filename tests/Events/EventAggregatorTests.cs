@@ -80,8 +80,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Events
         {
             using (var folder = new LogFolder())
             {
-                var sink = new RecordingSink();
-                folder.Logger.RegisterLogSink(sink, new List<RalsatraLogLevel> { RalsatraLogLevel.Verbose }, new List<RalsatraLogCategory> { RalsatraLogCategory.Service });
+                folder.Logger.SetLogSetting(RalsatraLogDestination.Service, true, false, RalsatraLogLevel.Verbose, RalsatraLogLevel.Information, RalsatraLogLevel.Information);
+                folder.Logger.UpdateLogSettings();
                 var dispatcher = new RecordingDispatcher(new Thread(() => { }));
                 new TestServiceLocator().Serve<IRalsatraLoggerFacade>(folder.Logger).Serve<IDispatcher>(dispatcher).Install();
                 var subscriber = new Subscriber();
@@ -97,7 +97,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Events
                 sampleEvent.Unsubscribe(token);
                 sampleEvent.Unsubscribe(subscriber.Receive);
 
-                string[] messages = sink.Entries.Select(e => e.Message).ToArray();
+                string[] messages = folder.Read(RalsatraLogDestination.Service)
+                    .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(line => line.Substring(line.IndexOf("Verbose", StringComparison.Ordinal) + 12))
+                    .ToArray();
                 Assert.StartsWith("Event Aggregator >> New Subscription >> Caller: " + typeof(Subscriber).FullName + ", Subscriber: SampleEvent", messages[0]);
                 Assert.StartsWith("Event Aggregator >> New Subscription", messages[1]);
                 Assert.StartsWith("Event Aggregator >> Duplicate Subscription >> Caller: " + typeof(Subscriber).FullName, messages[2]);
