@@ -113,12 +113,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Logging
         {
             lock (this.syncRoot)
             {
-                if (this.writer != null)
-                {
-                    this.writer.Flush();
-                }
-
-                if (this.RollSizeMB > 0 && File.Exists(this.fileName) && new FileInfo(this.fileName).Length >= this.RollSizeMB * BytesPerMB)
+                if (this.RollSizeMB > 0 && this.CurrentLength() >= this.RollSizeMB * BytesPerMB)
                 {
                     this.Roll();
                 }
@@ -170,6 +165,20 @@ namespace Ralsatra.ApplicationFramework.Foundation.Logging
             }
 
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// The size of the file: the open stream's length (every write is flushed), or the file's
+        /// length on disk while it is closed.
+        /// </summary>
+        private long CurrentLength()
+        {
+            if (this.writer != null)
+            {
+                return this.writer.BaseStream.Length;
+            }
+
+            return File.Exists(this.fileName) ? new FileInfo(this.fileName).Length : 0;
         }
 
         private void Roll()

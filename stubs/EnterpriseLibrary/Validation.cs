@@ -283,44 +283,40 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation.Validators
 
         protected override Validator DoCreateValidator(Type targetType)
         {
-            return new StringLengthValidator(this.lowerBound, this.upperBound);
+            return new StringLengthValidator(this);
         }
 
         private sealed class StringLengthValidator : Validator
         {
-            private readonly int lowerBound;
-            private readonly int upperBound;
+            private readonly StringLengthValidatorAttribute rule;
 
-            public StringLengthValidator(int lowerBound, int upperBound)
+            public StringLengthValidator(StringLengthValidatorAttribute rule)
             {
-                this.lowerBound = lowerBound;
-                this.upperBound = upperBound;
+                this.rule = rule;
             }
 
             public override void DoValidate(object objectToValidate, object currentTarget, string key, ValidationResults validationResults)
             {
                 string text = objectToValidate as string;
-                if (text == null || text.Length < this.lowerBound || text.Length > this.upperBound)
+                if (text == null || text.Length < this.rule.lowerBound || text.Length > this.rule.upperBound)
                 {
-                    validationResults.AddResult(new ValidationResult(new BoundsMessage(this.lowerBound, this.upperBound), currentTarget, key, null));
+                    validationResults.AddResult(new ValidationResult(new BoundsMessage(this.rule), currentTarget, key, null));
                 }
             }
         }
 
         private sealed class BoundsMessage : RalsatraMessageBase
         {
-            private readonly int lowerBound;
-            private readonly int upperBound;
+            private readonly StringLengthValidatorAttribute rule;
 
-            public BoundsMessage(int lowerBound, int upperBound)
+            public BoundsMessage(StringLengthValidatorAttribute rule)
             {
-                this.lowerBound = lowerBound;
-                this.upperBound = upperBound;
+                this.rule = rule;
             }
 
             public override string ToString(CultureInfo culture)
             {
-                return StringFormatter.Format(culture, "The length of the value must lie between {0} and {1}.", this.lowerBound, this.upperBound);
+                return StringFormatter.Format(culture, "The length of the value must lie between {0} and {1}.", this.rule.lowerBound, this.rule.upperBound);
             }
         }
     }
