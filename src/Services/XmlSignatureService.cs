@@ -71,7 +71,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Services
         public XDocument StripSignature(XDocument xmlDocument)
         {
             XNamespace signatureNamespace = SignedXml.XmlDsigNamespaceUrl;
-            var original = new XElement(RootOf(xmlDocument).Element(signatureNamespace + "Object").Elements().First());
+            var original = new XElement(RootOf(xmlDocument).Element(signatureNamespace + "Object").Elements().First(element => (string)element.Attribute(IdAttributeName) == XmlDsig.ReferenceId));
             original.Attribute(IdAttributeName)?.Remove();
             // Inside the signature the root resets the default namespace; the original has no such
             // declaration.

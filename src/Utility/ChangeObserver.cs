@@ -267,7 +267,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
 
             // The changed property was itself subscribed, possibly as a null placeholder. Its old
             // subtree is dropped and the new value is subscribed at the same path.
-            if (_instancesToObserve.ContainsKey(path))
+            if (!string.IsNullOrEmpty(e.PropertyName) && _instancesToObserve.ContainsKey(path))
             {
                 INotifyPropertyChanged instance = observedInstance.Instance.GetType().InvokeMember(e.PropertyName, BindingFlags.GetProperty, null, observedInstance.Instance, null, CultureInfo.InvariantCulture) as INotifyPropertyChanged;
                 // This has to come before Subscribe because a path may be stored only once.

@@ -72,5 +72,18 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
 
             Assert.Equal(new[] { "Items[1]|Name" }, itemPaths.ToArray());
         }
+
+        [Fact]
+        public void ClearingExternalResultsOfAnObservedModelReportsAllPropertiesChanged()
+        {
+            var sample = new Sample();
+            var observer = new ChangeObserver(sample);
+            sample.SetExternalValidationResult("grid", ValidationTests.External("Name", "taken"));
+            List<string> paths = Record(observer);
+
+            sample.SetExternalValidationResult("grid", null);
+
+            Assert.Equal(new[] { "Name", string.Empty }, paths.ToArray());
+        }
     }
 }

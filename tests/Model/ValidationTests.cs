@@ -13,7 +13,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
     {
         private const string LengthMessage = "The length of the value must lie between 1 and 5.";
 
-        private static ValidationResults External(string key, string text)
+        internal static ValidationResults External(string key, string text)
         {
             var results = new ValidationResults();
             results.AddResult(new ValidationResult(new RalsatraMessage(LogMessages.MessageKeys.Session_InformationString, text, 2), null, key, null));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Xml.Linq;
 using Ralsatra.ApplicationFramework.Foundation.Resources;
 using Ralsatra.ApplicationFramework.Foundation.Services;
@@ -38,6 +39,18 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Services
 
             XDocument tampered = XDocument.Parse(signed.ToString(SaveOptions.DisableFormatting).Replace(">5<", ">6<"), LoadOptions.PreserveWhitespace);
             Assert.False(this.service.IsSignatureValid(tampered, this.key));
+        }
+
+        [Fact]
+        public void StrippingHandsBackTheSignedPayloadNotAnElementInsertedBeforeIt()
+        {
+            XDocument signed = this.service.SignXmlDocument(this.order, this.key);
+            signed.Root.Element(XName.Get("Object", SignedXml.XmlDsigNamespaceUrl)).AddFirst(new XElement("order", new XAttribute("number", "17"), new XElement("item", "0")));
+
+            XDocument stripped;
+            this.service.ValidateAndStripSignature(signed, this.key, out stripped);
+
+            Assert.True(XNode.DeepEquals(this.order, stripped), stripped.ToString());
         }
 
         [Fact]
