@@ -72,12 +72,13 @@ namespace Ralsatra.ApplicationFramework.Foundation.AsyncServices
         protected void StartThread(ServiceHandle handle, object threadData)
         {
             // The worker is created before the duplicate check. On a duplicate handle it is
-            // dropped without being started.
+            // disposed without being started.
             var thread = this.CreateWorkerThread(handle);
             lock (this.threads.SyncRoot)
             {
                 if (this.threads.Contains(handle))
                 {
+                    thread.Dispose();
                     string msg = StringFormatter.Format(CultureInfo.InvariantCulture, TechnicalMessages.AsyncServiceBase_HandleAlreadyInUseArgumentException, handle.ToString());
                     throw new ArgumentException(msg, "handle");
                 }
@@ -100,14 +101,18 @@ namespace Ralsatra.ApplicationFramework.Foundation.AsyncServices
         {
             bool retVal = false;
             // An unknown handle yields false instead of an exception. Stop only signals the
-            // worker, and the entry stays registered.
-            if (this.threads.Contains(handle))
+            // worker, and the entry stays registered. The lookup takes the lock StartThread
+            // writes under.
+            lock (this.threads.SyncRoot)
             {
-                IWorkerThread thread = (IWorkerThread)this.threads[handle];
-                thread.Stop();
-                RalsatraMessage msg = new RalsatraMessage(MessageKeys.AsyncServiceBase_StopThread_Triggered_LogMsg, handle);
-                this.Logger.Log(RalsatraLogLevel.Verbose, RalsatraLogCategory.Service, msg);
-                retVal = true;
+                if (this.threads.Contains(handle))
+                {
+                    IWorkerThread thread = (IWorkerThread)this.threads[handle];
+                    thread.Stop();
+                    RalsatraMessage msg = new RalsatraMessage(MessageKeys.AsyncServiceBase_StopThread_Triggered_LogMsg, handle);
+                    this.Logger.Log(RalsatraLogLevel.Verbose, RalsatraLogCategory.Service, msg);
+                    retVal = true;
+                }
             }
             return retVal;
         }

@@ -77,7 +77,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
 
             if (this.Logger != null && LogLevelForSubscription != RalsatraLogLevel.None)
             {
-                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Subscribe_LogMsg, action.Target.GetType().FullName, GetType().Name);
+                // A static handler has no target and is named by its declaring type.
+                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Subscribe_LogMsg, (action.Target?.GetType() ?? action.Method.DeclaringType).FullName, GetType().Name);
                 Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
             }
 
@@ -88,7 +89,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
                 // logged.
                 if (this.Contains(action))
                 {
-                    RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_DuplicateSubscribe_LogMsg, action.Target.GetType().FullName, GetType().Name);
+                    RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_DuplicateSubscribe_LogMsg, (action.Target?.GetType() ?? action.Method.DeclaringType).FullName, GetType().Name);
                     Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
                 }
             }
@@ -103,7 +104,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
         {
             if (this.Logger != null && LogLevelForSubscription != RalsatraLogLevel.None)
             {
-                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Unsubscribe_LogMsg, subscriber.Target.GetType().FullName, GetType().Name);
+                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Unsubscribe_LogMsg, (subscriber.Target?.GetType() ?? subscriber.Method.DeclaringType).FullName, GetType().Name);
                 Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
             }
 
@@ -116,13 +117,15 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
             {
                 string subscriberName = string.Empty;
                 // The subscription list is read under the same lock the base class uses for it. An
-                // unknown token leaves the subscriber name empty in the log entry.
+                // unknown token, or a weakly held subscriber that was collected, leaves the
+                // subscriber name empty in the log entry.
                 lock (Subscriptions)
                 {
                     IEventSubscription subscription = Subscriptions.FirstOrDefault(evt => evt.SubscriptionToken == token);
-                    if (subscription != null)
+                    Action<TPayload> action = subscription == null ? null : ((EventSubscription<TPayload>)subscription).Action;
+                    if (action != null)
                     {
-                        subscriberName = ((EventSubscription<TPayload>)subscription).Action.Target.GetType().FullName;
+                        subscriberName = (action.Target?.GetType() ?? action.Method.DeclaringType).FullName;
                     }
                 }
 

@@ -55,11 +55,13 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
         protected RalsatraException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.MessageWrapper = (RalsatraMessageBase)info.GetValue("MessageWrapper", typeof(RalsatraMessageBase));
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("MessageWrapper", this.MessageWrapper, typeof(RalsatraMessageBase));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Resources;
 
 namespace Ralsatra.ApplicationFramework.Internationalization
@@ -6,6 +7,7 @@ namespace Ralsatra.ApplicationFramework.Internationalization
     /// Identifies one localized text: the resource manager that holds it, its resource name and
     /// its message id.
     /// </summary>
+    [Serializable]
     public class MessageKey
     {
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace Ralsatra.ApplicationFramework.Internationalization
@@ -5,6 +6,7 @@ namespace Ralsatra.ApplicationFramework.Internationalization
     /// <summary>
     /// A message built from a <see cref="MessageKey"/> and the arguments of its placeholders.
     /// </summary>
+    [Serializable]
     public class RalsatraMessage : RalsatraMessageBase
     {
         private readonly MessageKey key;

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace Ralsatra.ApplicationFramework.Internationalization
@@ -5,6 +6,7 @@ namespace Ralsatra.ApplicationFramework.Internationalization
     /// <summary>
     /// A message whose text is resolved only when it is rendered, in the culture asked for.
     /// </summary>
+    [Serializable]
     public abstract class RalsatraMessageBase
     {
         /// <summary>

@@ -82,8 +82,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Logging
             if ((this.Filter == null) || this.Filter.ShouldTrace(eventCache, source, eventType, id, format, args, null, null))
             {
                 string traceMessage;
-                // An empty argument array still goes through formatting. Only null skips it.
-                if (args != null)
+                // Null or empty arguments skip formatting, so the text is taken as it is.
+                if (args != null && args.Length > 0)
                 {
                     traceMessage = StringFormatter.Format(CultureInfo.InvariantCulture, format, args);
                 }

@@ -613,43 +613,26 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 
             foreach (DictionaryEntry entry in tempEnumCollectionToClone)
             {
-                if (entry.Value is CloneBase value)
+                // A null value is kept as it is, as for null list items.
+                if (entry.Value == null)
                 {
-                    // Dictionary values that are CloneBase go through Clone, i.e. binary
-                    // serialization. Their ids and persistence information are copied, unlike
-                    // CloneBase items in lists.
-                    tempIListOfTargetObject[entry.Key] = value.Clone();
+                    tempIListOfTargetObject[entry.Key] = null;
                     continue;
                 }
 
-                // For value-type entries the property on the copy is pointed at the source's own
-                // dictionary object. From then on the two instances share one dictionary.
+                if (entry.Value is CloneBase value)
+                {
+                    // Dictionary values that are CloneBase are copied recursively without their
+                    // persistence information, like CloneBase items in lists.
+                    tempIListOfTargetObject[entry.Key] = value.CloneByReflection();
+                    continue;
+                }
+
+                // Value-type entries are copies already and go into the copy's own dictionary.
                 if (entry.Value.GetType().IsValueType)
                 {
-                    // Since there is no "AddObject()" method, I'll have to use the alternative workaround that exists
-                    // for the Castle library.
-                    object dictionaryInstance = propertyInfo.GetValue(instanceToClone, null);
-
-                    if (dictionaryInstance != null && propertyInfo.CanWrite)
-                    {
-                        propertyInfo.SetValue(newInstance, dictionaryInstance, null);
-                        continue;
-                    }
-                    
-                    if (!propertyInfo.CanWrite)
-                    {
-                        throw new InvalidOperationException(
-                            StringFormatter.Format(
-                                CultureInfo.InvariantCulture,
-                                Resources.TechnicalMessages.CloneBase_CloneList_ExpectedThatValueIsWritable_Exception,
-                                propertyInfo.DeclaringType.FullName));
-                    }
-
-                    throw new InvalidOperationException(
-                        StringFormatter.Format(
-                            CultureInfo.InvariantCulture,
-                            Resources.TechnicalMessages.CloneBase_CloneDictionary_ValueShouldNotBeNull_Exception,
-                            propertyInfo.DeclaringType.FullName));
+                    tempIListOfTargetObject[entry.Key] = entry.Value;
+                    continue;
                 }
 
                 if (entry.Value.GetType().Equals(typeof(string)))
@@ -977,9 +960,13 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
                 return false;
             }
 
+            // Generic collections are recognised by their generic type definition, since the
+            // runtime type is always a closed one such as Stack<int>.
+            Type genericType = collection1.GetType().IsGenericType ? collection1.GetType().GetGenericTypeDefinition() : null;
+
             // Lists, stacks and queues are compared item by item in order.
             if (collection1 is IList || collection1 is Stack || collection1 is Queue ||
-                collection1.GetType().Equals(typeof(Stack<>)) || collection1.GetType().Equals(typeof(Queue<>)))
+                genericType == typeof(Stack<>) || genericType == typeof(Queue<>))
             {
                 if (CompareSequencedCollections(collection1, collection2) == false)
                 {
@@ -1002,17 +989,19 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
                     }
                 }
             }
-            else if (collection1.GetType().Equals(typeof(HashSet<>)))
+            else if (genericType == typeof(HashSet<>))
             {
+                // Each item has to find an equal item in the other set, in both directions.
                 foreach (Object item1 in collection1)
                 {
                     bool found = false;
 
                     foreach (Object item2 in collection2)
                     {
-                        if (CompareCollectionItems(item1, item2) == false)
+                        if (CompareCollectionItems(item1, item2))
                         {
-                            return false;
+                            found = true;
+                            break;
                         }
                     }
 
@@ -1028,9 +1017,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 
                     foreach (Object item1 in collection1)
                     {
-                        if (CompareCollectionItems(item1, item2) == false)
+                        if (CompareCollectionItems(item1, item2))
                         {
-                            return false;
+                            found = true;
+                            break;
                         }
                     }
 

@@ -127,8 +127,12 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 			// For example, a type "Ns.Sample" and the property "Weight" give the key "Ns.Sample
 			// Weight", so the same name on different types is cached separately.
 			string propertyKey = t.FullName + " " + propertyName;
-			if (AlreadyCoveredProperties.Contains(propertyKey))
-				return true;
+			// The cache is shared by all instances, so it is only used under its lock.
+			lock (AlreadyCoveredProperties)
+				{
+				if (AlreadyCoveredProperties.Contains(propertyKey))
+					return true;
+				}
 
 			// TypeDescriptor also reports properties supplied by custom type descriptors. A name
 			// that is not found is not cached and is looked up again on every call.
@@ -136,7 +140,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 			PropertyDescriptor propertyDescriptor = propertyDescriptorCollection[propertyName];
 			if (propertyDescriptor != null)
 				{
-				AlreadyCoveredProperties.Add(propertyKey);
+				lock (AlreadyCoveredProperties)
+					AlreadyCoveredProperties.Add(propertyKey);
 				return true;
 				}
 			return false;

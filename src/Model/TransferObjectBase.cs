@@ -38,7 +38,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 				{
 				if (propertiesToValidate == null)
 					{
-					propertiesToValidate = new List<Tuple<PropertyInfo, PropertyInfo>>();
+					// The list is kept only once it is complete, so a failed attempt is repeated.
+					List<Tuple<PropertyInfo, PropertyInfo>> pairs = new List<Tuple<PropertyInfo, PropertyInfo>>();
 					Type t = GetType();
 					PropertyInfo[] properties = t.GetProperties();
 					foreach (PropertyInfo p in properties)
@@ -56,9 +57,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 						if (referencedProperty == null)
 							throw new InvalidOperationException(StringFormatter.Format(CultureInfo.InvariantCulture, TechnicalMessages.TransferObjectBase_CreateReferenceValidatorFailed, validationReferenceAttribute.ReferencedProperty, referencedObjectType.FullName));
 						else 
-							propertiesToValidate.Add(new Tuple<PropertyInfo, PropertyInfo>(p, referencedProperty)); 
+							pairs.Add(new Tuple<PropertyInfo, PropertyInfo>(p, referencedProperty)); 
 						}
 					}
+					propertiesToValidate = pairs;
 					}
 				return propertiesToValidate;
 				}

@@ -187,23 +187,25 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
                         // Check to see if the validations are different from the current app.
                         if (ExternalValidationResults[typeKey].Count == results.Count)
                         {
+                            List<ValidationResult> unmatchedResults = results.ToList();
                             foreach (ValidationResult old in ExternalValidationResults[typeKey])
                             {
                                 bool found = false;
 
-                                foreach (ValidationResult newResult in results)
+                                foreach (ValidationResult newResult in unmatchedResults)
                                 {
                                     // Two results are equal only if Key, Tag and Message match as
                                     // strings and Target is the same reference. With equal counts,
-                                    // every stored result must find an equal new one. Duplicates
-                                    // are not counted, so stored {A, A} and new {A, B} are treated
-                                    // as unchanged.
+                                    // every stored result must find an equal new one. A new result
+                                    // is matched once only, so stored {A, A} and new {A, B}
+                                    // differ.
                                     if (string.Equals(old.Key, newResult.Key) &&
                                         string.Equals(old.Tag, newResult.Tag) &&
                                         string.Equals(old.Message, newResult.Message) &&
                                         old.Target == newResult.Target)
                                     {
                                         found = true;
+                                        unmatchedResults.Remove(newResult);
                                         break;
                                     }
                                 }
@@ -227,13 +229,16 @@ namespace Ralsatra.ApplicationFramework.Foundation.Model
 
                     if (hasChanged)
                     {
+                        ExternalValidationResults.TryGetValue(typeKey, out ValidationResults legacyResults);
                         // The given collection object is stored, so later changes the caller makes
                         // to it show up in the next validation.
                         ExternalValidationResults[typeKey] = results;
 
                         // Each keyed result raises a change for its property, so bound controls
-                        // read the indexer again and pick up the new messages.
-                        foreach (var validation in results)
+                        // read the indexer again and pick up the new messages. Properties that
+                        // only the replaced results named are raised too, so their old errors go.
+                        IEnumerable<ValidationResult> replacedResults = legacyResults == null ? Enumerable.Empty<ValidationResult>() : legacyResults.Where(legacy => results.All(result => result.Key != legacy.Key));
+                        foreach (var validation in results.Concat(replacedResults))
                         {
                             if(string.IsNullOrEmpty(validation.Key) == false)
                             {

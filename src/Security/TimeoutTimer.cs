@@ -23,6 +23,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Security
         private EventHandler<EventArgs> timeout;
 
         private bool disposed;
+
+        private readonly object accumulatedTimeoutLock = new object();
         #endregion Fields
 
         #region ITimeoutTimer Members
@@ -63,7 +65,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Security
         /// </summary>
         public void Reset()
         {
-            this.accumulatedTimeout = TimeSpan.Zero;
+            lock (this.accumulatedTimeoutLock)
+            {
+                this.accumulatedTimeout = TimeSpan.Zero;
+            }
 
             if (this.myTimer != null)
             {
@@ -73,9 +78,15 @@ namespace Ralsatra.ApplicationFramework.Foundation.Security
 
         private void OnTimerInvterval(object timerObject)
         {
-            this.accumulatedTimeout += this.intervalTimeout;
+            bool timedOut;
+            // The lock keeps a Reset on another thread from being overwritten by the old count.
+            lock (this.accumulatedTimeoutLock)
+            {
+                this.accumulatedTimeout += this.intervalTimeout;
+                timedOut = this.originalTimeout != TimeSpan.Zero && this.accumulatedTimeout >= this.originalTimeout;
+            }
 
-            if (this.originalTimeout != TimeSpan.Zero && this.accumulatedTimeout >= this.originalTimeout)
+            if (timedOut)
             {
                 var handler = this.timeout;
                 if (handler != null)

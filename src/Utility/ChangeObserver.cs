@@ -127,10 +127,14 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
 
             if (instanceToObserve != null)
             {
+                // An object observed under several paths is attached once: the handlers are
+                // removed before they are added, and each call serves every path of the object.
+                instanceToObserve.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
                 instanceToObserve.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
 
                 if (instanceToObserve is INotifyCollectionChanged)
                 {
+                    ((INotifyCollectionChanged)instanceToObserve).CollectionChanged -= new NotifyCollectionChangedEventHandler(Instance_CollectionChanged);
                     ((INotifyCollectionChanged)instanceToObserve).CollectionChanged += new NotifyCollectionChangedEventHandler(Instance_CollectionChanged);
                     // Collection items are subscribed whatever the path filter says.
                     SubscribeCollection(observedInstance);
@@ -148,11 +152,12 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
                         string newpath = BuildPath(path, propertyName);
                         // A property is followed only if it lies on the observed path or, with
                         // child observation on, below it. This is an ordinal prefix test on the
-                        // joined path: with pathToObserve "A|B" and observeChildInstances false,
-                        // "A" and "A|B" pass and "A|B|C" does not. A null pathToObserve follows
-                        // everything, so the reachable graph must not loop back on itself or the
-                        // recursion does not end.
-                        if (this._pathToObserve == null || this._pathToObserve.StartsWith(newpath, StringComparison.Ordinal) || (newpath.StartsWith(this._pathToObserve, StringComparison.Ordinal) && this._observeChildInstances))
+                        // joined path that ends at a separator or an item index: with
+                        // pathToObserve "A|B" and observeChildInstances false, "A" and "A|B" pass
+                        // and "A|B|C" and "A|BC" do not. A null pathToObserve follows everything,
+                        // so the reachable graph must not loop back on itself or the recursion
+                        // does not end.
+                        if (this._pathToObserve == null || StartsWithPath(this._pathToObserve, newpath) || (StartsWithPath(newpath, this._pathToObserve) && this._observeChildInstances))
                         {
                             // The value is read by name through reflection. A null value, or one
                             // that does not implement INotifyPropertyChanged, is stored as a null
@@ -185,13 +190,16 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
                 {
                     // A new delegate for the same target and method compares equal, so this
                     // detaches the handler added in Subscribe. An object observed under several
-                    // paths was attached once per path, and this removes one of them.
-                    observedInstance.Instance.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
-
-                    if (observedInstance.Instance is INotifyCollectionChanged)
+                    // paths was attached once, and stays attached while another path holds it.
+                    if (_instancesToObserve.GetObservedInstancesBySender(observedInstance.Instance).Count == 0)
                     {
-                        INotifyCollectionChanged instanceToObserve = (INotifyCollectionChanged)observedInstance.Instance;
-                        instanceToObserve.CollectionChanged -= new NotifyCollectionChangedEventHandler(Instance_CollectionChanged);
+                        observedInstance.Instance.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
+
+                        if (observedInstance.Instance is INotifyCollectionChanged)
+                        {
+                            INotifyCollectionChanged instanceToObserve = (INotifyCollectionChanged)observedInstance.Instance;
+                            instanceToObserve.CollectionChanged -= new NotifyCollectionChangedEventHandler(Instance_CollectionChanged);
+                        }
                     }
 
                     foreach (string childPath in observedInstance.ChildrenPaths)
@@ -233,9 +241,12 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
         /// <param name="instance">The instance to unsubscribe.</param>
         private void UnSubscribeCollection(ObservedInstance instance)
         {
-            foreach (string path in instance.ChildrenPaths)
+            // Only the item paths are dropped, so the paths of the collection's own properties
+            // stay subscribed.
+            foreach (string path in instance.ChildrenPaths.FindAll(childPath => childPath.StartsWith(instance.Path + "[", StringComparison.Ordinal)))
             {
                 this.Unsubscribe(path);
+                instance.ChildrenPaths.Remove(path);
             }
         }
 
@@ -246,12 +257,15 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
         /// <param name="e">The arguments.</param>
         private void Instance_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ObservedInstance observedInstance = _instancesToObserve.GetObservedInstanceBySender(sender);
-            // Any collection change rebuilds all item subscriptions, because an insert or removal
-            // shifts the index-based paths of later items. The old paths go first, since adding a
-            // stored path throws.
-            UnSubscribeCollection(observedInstance);
-            SubscribeCollection(observedInstance);
+            foreach (ObservedInstance observedInstance in _instancesToObserve.GetObservedInstancesBySender(sender))
+            {
+                // Any collection change rebuilds all item subscriptions, because an insert or
+                // removal shifts the index-based paths of later items. The old paths go first,
+                // since adding a stored path throws.
+                UnSubscribeCollection(observedInstance);
+                SubscribeCollection(observedInstance);
+                OnObservedInstanceChanged(sender, observedInstance.Path);
+            }
         }
 
         /// <summary>
@@ -261,25 +275,28 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
         /// <param name="e">The arguments.</param>
         private void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The sender must be a stored object; the lookup yields null otherwise.
-            ObservedInstance observedInstance = _instancesToObserve.GetObservedInstanceBySender(sender);
-            string path = BuildPath(observedInstance.Path, e.PropertyName);
-
-            // The changed property was itself subscribed, possibly as a null placeholder. Its old
-            // subtree is dropped and the new value is subscribed at the same path.
-            if (!string.IsNullOrEmpty(e.PropertyName) && _instancesToObserve.ContainsKey(path))
+            // The sender is handled under each path it is stored at. A null name, like an empty
+            // one, means that all properties changed.
+            foreach (ObservedInstance observedInstance in _instancesToObserve.GetObservedInstancesBySender(sender))
             {
-                INotifyPropertyChanged instance = observedInstance.Instance.GetType().InvokeMember(e.PropertyName, BindingFlags.GetProperty, null, observedInstance.Instance, null, CultureInfo.InvariantCulture) as INotifyPropertyChanged;
-                // This has to come before Subscribe because a path may be stored only once.
-                Unsubscribe(path);
-                Subscribe(instance, e.PropertyName, path);
-            }
+                string path = BuildPath(observedInstance.Path, e.PropertyName ?? string.Empty);
 
-            // This is the same filter as in Subscribe, so only changes on the observed path, or
-            // below it with child observation on, are reported.
-            if (this._pathToObserve == null || this._pathToObserve.StartsWith(path, StringComparison.Ordinal) || (path.StartsWith(this._pathToObserve, StringComparison.Ordinal) && this._observeChildInstances))
-            {
-                OnObservedInstanceChanged(sender, path);
+                // The changed property was itself subscribed, possibly as a null placeholder. Its
+                // old subtree is dropped and the new value is subscribed at the same path.
+                if (!string.IsNullOrEmpty(e.PropertyName) && _instancesToObserve.ContainsKey(path))
+                {
+                    INotifyPropertyChanged instance = observedInstance.Instance.GetType().InvokeMember(e.PropertyName, BindingFlags.GetProperty, null, observedInstance.Instance, null, CultureInfo.InvariantCulture) as INotifyPropertyChanged;
+                    // This has to come before Subscribe because a path may be stored only once.
+                    Unsubscribe(path);
+                    Subscribe(instance, e.PropertyName, path);
+                }
+
+                // This is the same filter as in Subscribe, so only changes on the observed path,
+                // or below it with child observation on, are reported.
+                if (this._pathToObserve == null || StartsWithPath(this._pathToObserve, path) || (StartsWithPath(path, this._pathToObserve) && this._observeChildInstances))
+                {
+                    OnObservedInstanceChanged(sender, path);
+                }
             }
         }
 
@@ -310,6 +327,16 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
             }
 
             return StringFormatter.Format("{0}|{1}", basePath, extension);
+        }
+
+        /// <summary>
+        /// Tells whether the path begins with the given start at a step boundary: "A|B" and "A[0]"
+        /// begin with "A", "AB" does not. An empty start, or one ending in a separator, begins
+        /// every path it is a prefix of.
+        /// </summary>
+        private static bool StartsWithPath(string path, string start)
+        {
+            return path.StartsWith(start, StringComparison.Ordinal) && (path.Length == start.Length || start.Length == 0 || start.EndsWith("|", StringComparison.Ordinal) || path[start.Length] == '|' || path[start.Length] == '[');
         }
 
         #region helpers
@@ -362,15 +389,15 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
             #region public methods
 
             /// <summary>
-            /// Gets the ObservedInstance by the sender.
+            /// Gets the ObservedInstances by the sender.
             /// </summary>
             /// <param name="sender">The sender (ObservedInstance).</param>
-            /// <returns>The observed instance that raised the PropertyChange.</returns>
-            public ObservedInstance GetObservedInstanceBySender(object sender)
+            /// <returns>The observed instances, one for each path of the sender.</returns>
+            public List<ObservedInstance> GetObservedInstancesBySender(object sender)
             {
-                // Returns null when the sender is not stored. When it is stored under several
-                // paths, the first listed path whose instance is this exact reference wins.
-                ObservedInstance instance = null;
+                // Returns an empty list when the sender is not stored. When it is stored under
+                // several paths, each listed path whose instance is this exact reference counts.
+                List<ObservedInstance> observedInstances = new List<ObservedInstance>();
 
                 if (this._observedInstancesBySender.ContainsKey(sender))
                 {
@@ -381,13 +408,12 @@ namespace Ralsatra.ApplicationFramework.Foundation.Utility
                         // object's Equals and GetHashCode.
                         if (this._observedInstances[path].Instance == sender)
                         {
-                            instance = this._observedInstances[path];
-                            break;
+                            observedInstances.Add(this._observedInstances[path]);
                         }
                     }
                 }
 
-                return instance;
+                return observedInstances;
             }
 
             /// <summary>

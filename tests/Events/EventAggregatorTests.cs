@@ -112,6 +112,31 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Events
         }
 
         [Fact]
+        public void StaticHandlersAreLoggedUnderTheirDeclaringTypeAndUnsubscribed()
+        {
+            using (var folder = new LogFolder())
+            {
+                folder.Logger.SetLogSetting(RalsatraLogDestination.Service, true, false, RalsatraLogLevel.Verbose, RalsatraLogLevel.Information, RalsatraLogLevel.Information);
+                folder.Logger.UpdateLogSettings();
+                new TestServiceLocator().Serve<IRalsatraLoggerFacade>(folder.Logger).Install();
+                SampleEvent sampleEvent = this.aggregator.GetEvent<SampleEvent>();
+                StaticSubscriber.Received.Clear();
+
+                sampleEvent.Subscribe(StaticSubscriber.Receive, ThreadOption.PublisherThread, true, null);
+                sampleEvent.Publish(1);
+                sampleEvent.Unsubscribe(StaticSubscriber.Receive);
+                sampleEvent.Publish(2);
+                var token = sampleEvent.Subscribe(StaticSubscriber.Receive, ThreadOption.PublisherThread, false, null);
+                sampleEvent.Publish(3);
+                sampleEvent.Unsubscribe(token);
+                sampleEvent.Publish(4);
+
+                Assert.Equal(new[] { 1, 3 }, StaticSubscriber.Received);
+                Assert.Contains("Remove Subscription >> Caller: " + typeof(StaticSubscriber).FullName, folder.Read(RalsatraLogDestination.Service));
+            }
+        }
+
+        [Fact]
         public void OnTheDispatcherThreadHandlersRunAtOnce()
         {
             var dispatcher = new RecordingDispatcher(Thread.CurrentThread);
@@ -132,6 +157,16 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Events
             var subscriber = new Subscriber();
             sampleEvent.Subscribe(subscriber.Receive, ThreadOption.PublisherThread, keepAlive, null);
             return new WeakReference(subscriber);
+        }
+
+        internal static class StaticSubscriber
+        {
+            public static List<int> Received { get; } = new List<int>();
+
+            public static void Receive(int payload)
+            {
+                Received.Add(payload);
+            }
         }
 
         internal sealed class Subscriber

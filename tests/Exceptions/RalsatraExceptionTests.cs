@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using Ralsatra.ApplicationFramework.Foundation.Exceptions;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
@@ -53,6 +55,24 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Exceptions
 
             Assert.StartsWith("Ralsatra exception" + NewLine + "This exception does not contain a MessageWrapper object.", message);
             Assert.Contains(" : Exception of type '" + typeof(PersistenceException).FullName + "' was thrown. :", message);
+        }
+
+        [Fact]
+        public void ASerializedExceptionKeepsItsMessage()
+        {
+            var exception = new PersistenceException(Message("stored"), new InvalidOperationException("cause"));
+            Assert.Equal("[stored:<3>].", exception.Message);
+            var formatter = new BinaryFormatter();
+
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, exception);
+                stream.Position = 0;
+                var copy = (PersistenceException)formatter.Deserialize(stream);
+
+                Assert.Equal("[stored:<3>].", copy.Message);
+                Assert.Equal("cause", copy.InnerException.Message);
+            }
         }
 
         [Fact]

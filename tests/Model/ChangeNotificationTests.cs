@@ -74,6 +74,37 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
         }
 
         [Fact]
+        public void CollectionChangesAreReportedAndKeepTheCollectionsOwnPropertiesAndTheirPathsApart()
+        {
+            var tray = new Tray();
+            var observer = new ChangeObserver(tray, "Label", true);
+            List<string> paths = Record(observer);
+
+            tray.Add(new Sample());
+            tray.RemoveAt(0);
+            tray.LabelCopy.Name = "copy";
+            tray.Label.Name = "label";
+            tray.RaiseAllPropertiesChanged();
+
+            Assert.Equal(new[] { string.Empty, string.Empty, "Label|Name", string.Empty }, paths.ToArray());
+        }
+
+        [Fact]
+        public void AnObjectObservedUnderTwoPathsIsReportedAndFollowedUnderEach()
+        {
+            var shared = new Sample();
+            var root = new Sample { Child = shared };
+            root.Items.Add(shared);
+            var observer = new ChangeObserver(root);
+            List<string> paths = Record(observer);
+
+            shared.Child = new Sample();
+            shared.Child.Name = "n";
+
+            Assert.Equal(new[] { "Child|Child", "Items[0]|Child", "Child|Child|Name", "Items[0]|Child|Name" }, paths.ToArray());
+        }
+
+        [Fact]
         public void ClearingExternalResultsOfAnObservedModelReportsAllPropertiesChanged()
         {
             var sample = new Sample();

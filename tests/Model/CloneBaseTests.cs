@@ -14,6 +14,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
             sample.Tags.Add("frozen");
             sample.Labels["color"] = "red";
             sample.Counts["runs"] = 3;
+            sample.Parts["lid"] = new Sample { Id = 14, Name = "L1" };
             sample.Child = new Sample { Id = 13, Name = "C1" };
             sample.Child.Tags.Add("child-tag");
             return sample;
@@ -31,6 +32,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
             Assert.Equal(9, copy.Revision);
             Assert.NotSame(sample.Child, copy.Child);
             Assert.Equal(13, copy.Child.Id);
+            Assert.Equal(14, copy.Parts["lid"].Id);
             Assert.NotSame(sample.Labels, copy.Labels);
             Assert.Equal("red", copy.Labels["color"]);
         }
@@ -56,6 +58,10 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
             Assert.NotSame(sample.Labels, copy.Labels);
             Assert.Equal("red", copy.Labels["color"]);
             Assert.Equal(3, copy.Counts["runs"]);
+            Assert.NotSame(sample.Counts, copy.Counts);
+            Assert.NotSame(sample.Parts["lid"], copy.Parts["lid"]);
+            Assert.Equal("L1", copy.Parts["lid"].Name);
+            Assert.Equal(0, copy.Parts["lid"].Id);
             copy.Id = sample.Id;
             copy.Child.Id = sample.Child.Id;
             Assert.True(copy.DeepEquals(sample));
@@ -102,6 +108,21 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
             Assert.True(sample.DeepEquals(same));
             Assert.False(sample.DeepEquals(null));
             Assert.False(sample.DeepEquals(new WithStack()));
+        }
+
+        [Fact]
+        public void DeepEqualsComparesGenericStacksAndQueuesItemByItem()
+        {
+            var first = new WithGenericStackAndQueue();
+            var second = new WithGenericStackAndQueue();
+            first.Pending.Push(1);
+            second.Pending.Push(1);
+
+            Assert.True(first.DeepEquals(second));
+
+            second.Waiting.Enqueue(2);
+            first.Waiting.Enqueue(3);
+            Assert.False(first.DeepEquals(second));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
 using Ralsatra.ApplicationFramework.Foundation.Model;
@@ -25,6 +26,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
             this.Tags = new List<string>();
             this.Labels = new Dictionary<string, string>();
             this.Counts = new Dictionary<string, int>();
+            this.Parts = new Dictionary<string, Sample>();
             this.Items = new ObservableCollection<Sample>();
             this.Wells = new int[0];
             this.Revision = -1;
@@ -46,6 +48,8 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
         public Dictionary<string, string> Labels { get; private set; }
 
         public IDictionary<string, int> Counts { get; set; }
+
+        public Dictionary<string, Sample> Parts { get; private set; }
 
         public Sample Child
         {
@@ -126,6 +130,29 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
         public object Copy()
         {
             return this.CloneWithoutPersistenceInformation();
+        }
+    }
+
+    [Serializable]
+    public class WithGenericStackAndQueue : ObjectModelBase
+    {
+        public Stack<int> Pending { get; set; } = new Stack<int>();
+
+        public Queue<int> Waiting { get; set; } = new Queue<int>();
+    }
+
+    /// <summary>
+    /// A collection with observable properties of its own, one named as the start of the other.
+    /// </summary>
+    public class Tray : ObservableCollection<Sample>
+    {
+        public Sample Label { get; set; } = new Sample();
+
+        public Sample LabelCopy { get; set; } = new Sample();
+
+        public void RaiseAllPropertiesChanged()
+        {
+            this.OnPropertyChanged(new PropertyChangedEventArgs(null));
         }
     }
 

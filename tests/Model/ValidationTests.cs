@@ -66,6 +66,20 @@ namespace Ralsatra.ApplicationFramework.Foundation.Tests.Model
         }
 
         [Fact]
+        public void ReplacingExternalResultsRaisesThePropertiesOfTheOldAndTheNewResults()
+        {
+            var sample = new Sample { Name = "ok" };
+            sample.SetExternalValidationResult(this, External("Volume", "too much"));
+            var changed = new List<string>();
+            sample.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            sample.SetExternalValidationResult(this, External("Name", "taken"));
+
+            Assert.Equal(new[] { "Name", "Volume" }, changed.ToArray());
+            Assert.Null(sample["Volume"]);
+        }
+
+        [Fact]
         public void InactiveValidationReportsValid()
         {
             var sample = new Sample { Name = "far too long", ValidationActive = false };
