@@ -77,8 +77,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
 
             if (this.Logger != null && LogLevelForSubscription != RalsatraLogLevel.None)
             {
-                // A static handler has no target and is named by its declaring type.
-                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Subscribe_LogMsg, (action.Target?.GetType() ?? action.Method.DeclaringType).FullName, GetType().Name);
+                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Subscribe_LogMsg, GetSubscriberName(action), GetType().Name);
                 Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
             }
 
@@ -89,7 +88,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
                 // logged.
                 if (this.Contains(action))
                 {
-                    RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_DuplicateSubscribe_LogMsg, (action.Target?.GetType() ?? action.Method.DeclaringType).FullName, GetType().Name);
+                    RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_DuplicateSubscribe_LogMsg, GetSubscriberName(action), GetType().Name);
                     Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
                 }
             }
@@ -104,7 +103,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
         {
             if (this.Logger != null && LogLevelForSubscription != RalsatraLogLevel.None)
             {
-                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Unsubscribe_LogMsg, (subscriber.Target?.GetType() ?? subscriber.Method.DeclaringType).FullName, GetType().Name);
+                RalsatraMessage message = new RalsatraMessage(MessageKeys.EventAggregatorEventBase_Unsubscribe_LogMsg, GetSubscriberName(subscriber), GetType().Name);
                 Logger.Log(LogLevelForSubscription, RalsatraLogCategory.Service, message);
             }
 
@@ -125,7 +124,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
                     Action<TPayload> action = subscription == null ? null : ((EventSubscription<TPayload>)subscription).Action;
                     if (action != null)
                     {
-                        subscriberName = (action.Target?.GetType() ?? action.Method.DeclaringType).FullName;
+                        subscriberName = GetSubscriberName(action);
                     }
                 }
 
@@ -155,6 +154,15 @@ namespace Ralsatra.ApplicationFramework.Foundation.Events
             }
 
             base.Publish(payload);
+        }
+
+        /// <summary>
+        /// Names the subscriber of a handler by its target's type. A static handler has no target
+        /// and is named by its declaring type.
+        /// </summary>
+        private static string GetSubscriberName(Delegate handler)
+        {
+            return (handler.Target?.GetType() ?? handler.Method.DeclaringType).FullName;
         }
 
         private void LogPublish()
